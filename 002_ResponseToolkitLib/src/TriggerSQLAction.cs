@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+
+namespace ResponseToolkitLib
+{
+    /// <summary>
+    /// Defines the class for TriggerSQLAction.
+    /// </summary>
+    public class TriggerSQLAction
+    {
+        private string _sSQLServerName;
+        private string _sCaseName;
+        private string _sGlobalDbName;
+        private string _sPathToTools;
+
+        #region Constructors
+
+        /// <summary>
+        /// Create a new TriggerSQLAction object.
+        /// </summary>
+        /// <param name="sCaseName"> Name of the case.</param>
+        /// <param name="sSQLServer">SQL Server Instance Name.</param>
+        /// <param name="sGlobalDbName">Global Database name.</param>
+        /// <param name="sPathToTools">Path to Tools.</param>
+        public TriggerSQLAction(string sCaseName, string sSQLServer, string sGlobalDbName, string sPathToTools)
+        {
+            this._sCaseName = sCaseName;
+
+            this._sSQLServerName = sSQLServer;
+
+            this._sGlobalDbName = sGlobalDbName;
+
+            this._sPathToTools = sPathToTools;
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary> Create Case Database SQL String.</summary>
+        /// <returns>SQL Statements.</returns>
+        public string CreateCaseDatabaseSQLString()
+        {
+            return @"SQLCMD -E -S " + _sSQLServerName + " -Q \"" +
+                "CREATE DATABASE [" + EscapeIdentifier(_sCaseName) + "];" +
+                "ALTER AUTHORIZATION ON DATABASE::[" + EscapeIdentifier(_sCaseName) + "] to [sa];\"";
+        }
+
+        /// <summary> Create Case Tables SQL String.</summary>
+        /// <returns>SQL Statements.</returns>
+        public string CreateCaseTablesSQLString()
+        {
+            Guid _newGuid = Guid.NewGuid();
+
+            Guid _newCaseGuid = Guid.NewGuid();
+
+            return @"SQLCMD -E -S " + _sSQLServerName + " -e -b -i \"" + _sPathToTools + "\\EnDatabase.sql\" -o \"" + _sPathToTools + @"\" + _sCaseName + ".log" + "\" -v " +
+                @"IsGlobal=" + "\"0\" DatabaseName=" + "\"" + _sCaseName + "\" " +
+                @"internal=" + "\"Provider=SQLOLEDB.1;MultipleActiveResultSets=True;Persist Security Info=False;Data Source=" + _sSQLServerName + ";Integrated Security=SSPI" + "\" " +
+                @"conversationTimeout=" + "\"3600\" GlobalDB=" + "\"" + _sGlobalDbName + "\" CaseName=" + "\"" + _sCaseName + "\" " +
+                @"CaseGuid=" + "\"" + _newCaseGuid + "\" " +
+                @"CertFileName=" + "\"" + _sCaseName + "_" + _newGuid + "\" " +
+                @"Major=" + "\"4\" Minor=" + "\"4" + "\" subminor=" + "\"" + "1" + "\" build=" + "\"" + "0" + "\" " +
+                @"ParentFolder=" + "\"" + "1" + "\" " +
+                @"Name=" + "\"ECC Case DB\" " +
+                @"IsReserved=" + "\"0" + "\" " +
+                @"Signature=" + "\"<SIGNATURE>" + "\" " +
+                @"KeySource=" + "\"<KEY_SOURCE>" + "\" " +
+                @"masterkey=" + "\"<MASTER_KEY>" + "\"";
+        }
+
+        private static string EscapeIdentifier(string name)
+        {
+            return name == null ? null : name.Replace("]", "]]");
+        }
+
+        #endregion
+    }
+}
