@@ -627,7 +627,7 @@ namespace VeldaNex {
                 FileInfo[] fileInfos = folder.GetFiles("*zip", SearchOption.AllDirectories);
                 foreach(var fileInfo in fileInfos) {
                     folder = fileInfo.Directory;
-                    profileList.Add(folder.FullName + "\\" + fileInfo.ToString());
+                    profileList.Add(folder.FullName + "\\" + fileInfo.Name);
                 }
             }
             else {
