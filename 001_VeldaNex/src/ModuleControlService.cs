@@ -604,7 +604,7 @@ namespace VeldaNex {
                 var profiles = new List<String>();
                 profiles.Add("");
                 foreach(String file in files) {
-                    if(!file.Contains(".")) {
+                    if(!Path.GetFileName(file).Contains(".")) {
                         profiles.Add(file);
                     }
                 }
