@@ -29,10 +29,7 @@ namespace VeldaNex {
         }
 
         protected override void OnStop() {
-            if(host != null) {
-                host.Close();
-                host = null;
-            }
+            host.Close();
         }
     }
 }
