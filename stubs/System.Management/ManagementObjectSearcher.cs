@@ -40,7 +40,7 @@ namespace System.Management {
                     }
                     String commandLine = File.ReadAllText(folder + "/cmdline").TrimEnd('\0').Replace('\0', ' ');
                     var properties = new Dictionary<String, Object> {
-                        { "Name", match.Groups[1].Value }, { "CommandLine", commandLine }, { "ProcessId", (UInt32)processId }
+                        { "CommandLine", commandLine }, { "ProcessId", (UInt32)processId }
                     };
                     processes.Add(new ManagementBaseObject(properties));
                 }
