@@ -10,6 +10,7 @@ using System.Management;
 using System.ServiceModel;
 using System.ServiceProcess;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace VeldaNex {
     [ServiceBehavior(UseSynchronizationContext = false, InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
@@ -59,6 +60,7 @@ namespace VeldaNex {
             fsDecrypted.Write(new StreamReader(objCryptostreamDecrypt).ReadToEnd());
             fsDecrypted.Flush();
             fsDecrypted.Close();
+            objCryptostreamDecrypt.Close();
         }
 
         private static void EncryptFile(String sInputFilename, String sOutputFilename, String sKey) {
@@ -76,9 +78,11 @@ namespace VeldaNex {
             //DES encryption transform on outgoing bytes.
             var encrytpStream = new System.Security.Cryptography.CryptoStream(fsEncrypted, DESEncrypt, System.Security.Cryptography.CryptoStreamMode.Write);
 
-            var bytearrayinput = new Byte[(int)fsInput.Length - 1];
+            var bytearrayinput = new Byte[(int)fsInput.Length];
             fsInput.Read(bytearrayinput, 0, bytearrayinput.Length);
             encrytpStream.Write(bytearrayinput, 0, bytearrayinput.Length);
+            encrytpStream.Close();
+            fsInput.Close();
         }
 
         public bool KillProcess(Guid guid) {
@@ -122,14 +126,14 @@ namespace VeldaNex {
 
             // Without a single Trace_<GUID>.log, check whether Volatility is still running
             if(files.GetLength(0) != 1) {
-                if(CheckVolatilityStatus(evidenceRootPath)) {
+                if(CheckVolatilityStatus(guid.ToString())) {
                     return "###STATUS::COMPLETED###";
                 }
             }
             else {
                 try {
-                    var sr = new StreamReader(files[0]);
                     String line;
+                    using(var sr = new StreamReader(files[0]))
                     while((line = sr.ReadLine()) != null) {
                         if(IsStatusLine(line)) {
                             if((line.Contains("*") || line.Contains("#")) && !line.Contains(",")) {
@@ -153,7 +157,8 @@ namespace VeldaNex {
                         }
                     }
                 }
-                catch(Exception) {
+                catch(Exception ex) {
+                    Error(ex.Message, EventIDs.ERROR);
                 }
             }
             return status;
@@ -180,6 +185,9 @@ namespace VeldaNex {
                 String fileName = profileName + ".zip";
                 var overlayDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
                 var destinationFile = overlayDirectory + "\\volatility\\plugins\\overlays\\" + volatilityType + "\\" + fileName;
+                if(!Path.GetFullPath(destinationFile).StartsWith(Path.GetFullPath(overlayDirectory + "\\volatility\\plugins\\overlays\\"))) {
+                    throw new ArgumentException("Not a file in the overlays directory: " + destinationFile);
+                }
                 File.Delete(destinationFile);
                 Log(String.Format("Deleted file {0}", destinationFile), EventIDs.NON);
                 return destinationFile;
@@ -228,7 +236,7 @@ namespace VeldaNex {
             }
             try {
                 var writer = File.AppendText(filename);
-                var results = DateTime.Now.ToString() + "," + userName + "," + moduleName + "," + commandLine;
+                var results = DateTime.Now.ToString() + "," + userName + "," + moduleName + ",\"" + (commandLine ?? "").Replace("\"", "\"\"") + "\"";
                 Log(results, EventIDs.NON);
                 writer.WriteLine(results);
                 writer.Close();
@@ -258,7 +266,8 @@ namespace VeldaNex {
         }
 
         public static String Quote(String s) {
-            return "\"" + s.Trim('\"') + "\"";
+            // Escaped as the command line of a Windows program is split: inner quotes and the backslashes before them or at the end.
+            return "\"" + Regex.Replace(Regex.Replace(s.Trim('\"'), @"(\\*)""", "$1$1\\\""), @"(\\+)\z", "$1$1") + "\"";
         }
 
         public bool OpenPdfAnalysis(TriggerRequest request) {
@@ -304,39 +313,40 @@ namespace VeldaNex {
         }
 
         public bool ModuleDelegate(TriggerRequest request, Modules Module) {
+            bool started = true;
             switch(Module) {
                 case Modules.ENCASE:
-                    OpenEnCase(request);
+                    started = OpenEnCase(request);
                     break;
                 case Modules.STRINGS:
-                    OpenStrings(request);
+                    started = OpenStrings(request);
                     break;
                 case Modules.PDFID:
-                    OpenPdfId(request);
+                    started = OpenPdfId(request);
                     break;
                 case Modules.PDFANALYSIS:
-                    OpenPdfAnalysis(request);
+                    started = OpenPdfAnalysis(request);
                     break;
                 case Modules.USNJRNL:
-                    OpenUsnJrnl(request);
+                    started = OpenUsnJrnl(request);
                     break;
                 case Modules.REGRIPPER:
-                    OpenRegRipper(request);
+                    started = OpenRegRipper(request);
                     break;
                 case Modules.LOG2TIMELINE:
-                    OpenLog2Timeline(request);
+                    started = OpenLog2Timeline(request);
                     break;
                 case Modules.VOLATILITY:
-                    OpenEnCase(request);
+                    started = OpenEnCase(request);
                     break;
                 case Modules.PSORT:
-                    OpenPsort(request);
+                    started = OpenPsort(request);
                     break;
                 case Modules.OSTPSTTIMELINE:
-                    OpenOSTPSTTimeline(request);
+                    started = OpenOSTPSTTimeline(request);
                     break;
             }
-            return true;
+            return started;
         }
 
         private bool OpenEnCase(TriggerRequest request) {
@@ -373,7 +383,7 @@ namespace VeldaNex {
 
                 }
 
-                StartInfo.Arguments = "-x -r \"" + enScriptPath + "\" " + enScriptArguments;
+                StartInfo.Arguments = "-x -r " + Quote(enScriptPath) + " " + enScriptArguments;
                 Log("Start Info Arguments: " + StartInfo.Arguments, EventIDs.RUNENCASE);
                 p.StartInfo = StartInfo;
                 var commandLine = StartInfo.FileName + " " + StartInfo.Arguments;
@@ -414,6 +424,8 @@ namespace VeldaNex {
                 }
                 p.StartInfo = StartInfo;
                 p.Start();
+                p.BeginOutputReadLine();
+                p.BeginErrorReadLine();
                 return true;
             }
             catch(Exception ex) {

@@ -42,8 +42,8 @@ namespace ResponseToolkitLib
         public string CreateCaseDatabaseSQLString()
         {
             return @"SQLCMD -E -S " + _sSQLServerName + " -Q \"" +
-                "CREATE DATABASE [" + EscapeIdentifier(_sCaseName) + "];" +
-                "ALTER AUTHORIZATION ON DATABASE::[" + EscapeIdentifier(_sCaseName) + "] to [sa];\"";
+                "CREATE DATABASE [" + EscapeArgument(EscapeIdentifier(_sCaseName)) + "];" +
+                "ALTER AUTHORIZATION ON DATABASE::[" + EscapeArgument(EscapeIdentifier(_sCaseName)) + "] to [sa];\"";
         }
 
         /// <summary> Create Case Tables SQL String.</summary>
@@ -54,12 +54,12 @@ namespace ResponseToolkitLib
 
             Guid _newCaseGuid = Guid.NewGuid();
 
-            return @"SQLCMD -E -S " + _sSQLServerName + " -e -b -i \"" + _sPathToTools + "\\EnDatabase.sql\" -o \"" + _sPathToTools + @"\" + _sCaseName + ".log" + "\" -v " +
-                @"IsGlobal=" + "\"0\" DatabaseName=" + "\"" + _sCaseName + "\" " +
+            return @"SQLCMD -E -S " + _sSQLServerName + " -e -b -i \"" + _sPathToTools + "\\EnDatabase.sql\" -o \"" + _sPathToTools + @"\" + EscapeArgument(_sCaseName.Replace('\\', '_').Replace('/', '_')) + ".log" + "\" -v " +
+                @"IsGlobal=" + "\"0\" DatabaseName=" + "\"" + EscapeArgument(_sCaseName) + "\" " +
                 @"internal=" + "\"Provider=SQLOLEDB.1;MultipleActiveResultSets=True;Persist Security Info=False;Data Source=" + _sSQLServerName + ";Integrated Security=SSPI" + "\" " +
-                @"conversationTimeout=" + "\"3600\" GlobalDB=" + "\"" + _sGlobalDbName + "\" CaseName=" + "\"" + _sCaseName + "\" " +
+                @"conversationTimeout=" + "\"3600\" GlobalDB=" + "\"" + _sGlobalDbName + "\" CaseName=" + "\"" + EscapeArgument(_sCaseName) + "\" " +
                 @"CaseGuid=" + "\"" + _newCaseGuid + "\" " +
-                @"CertFileName=" + "\"" + _sCaseName + "_" + _newGuid + "\" " +
+                @"CertFileName=" + "\"" + EscapeArgument(_sCaseName) + "_" + _newGuid + "\" " +
                 @"Major=" + "\"4\" Minor=" + "\"4" + "\" subminor=" + "\"" + "1" + "\" build=" + "\"" + "0" + "\" " +
                 @"ParentFolder=" + "\"" + "1" + "\" " +
                 @"Name=" + "\"ECC Case DB\" " +
@@ -72,6 +72,12 @@ namespace ResponseToolkitLib
         private static string EscapeIdentifier(string name)
         {
             return name == null ? null : name.Replace("]", "]]");
+        }
+
+        // A quote inside a quoted argument is doubled, which keeps both SQLCMD and the command shell inside the quotes.
+        private static string EscapeArgument(string value)
+        {
+            return value == null ? null : value.Replace("\"", "\"\"");
         }
 
         #endregion

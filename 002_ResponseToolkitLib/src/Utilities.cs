@@ -171,14 +171,14 @@ namespace ResponseToolkitLib
             string IpStart = IPRange.Substring(0, IPRange.IndexOf('-'));
             string IpEnd = IPRange.Substring(IPRange.IndexOf('-') + 1);
             //Convert both the IPs to integers
-            int iipStart = BitConverter.ToInt32(IPAdressToByteArray(IpStart), 0);
-            int iipEnd = BitConverter.ToInt32(IPAdressToByteArray(IpEnd), 0);
+            long iipStart = BitConverter.ToUInt32(IPAdressToByteArray(IpStart), 0);
+            long iipEnd = BitConverter.ToUInt32(IPAdressToByteArray(IpEnd), 0);
             List<IPAddress> returnResult = new List<IPAddress>();
             //Loop thru the entire Ip rage
-            for (int i = iipStart; i <= iipEnd; i++)
+            for (long i = iipStart; i <= iipEnd; i++)
             {
                 //Convert the I back to IP
-                byte[] Bytes = BitConverter.GetBytes(i);
+                byte[] Bytes = BitConverter.GetBytes((uint)i);
                 returnResult.Add(new IPAddress(new byte[] { Bytes[3], Bytes[2], Bytes[1], Bytes[0] }));
             }
             return returnResult;
@@ -246,6 +246,10 @@ namespace ResponseToolkitLib
             else if (job.TargetIP.Contains("-"))
             {
                 IpAddressList.AddRange(GetAllIPsInRage(job.TargetIP.ToString()));
+            }
+            else if (job.TargetIP.Contains(":"))
+            {
+                IpAddressList.Add(IPAddress.Parse(job.TargetIP));
             }
             else
             {

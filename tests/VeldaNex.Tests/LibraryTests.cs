@@ -88,6 +88,10 @@ namespace VeldaNex.Tests {
             String tables = action.CreateCaseTablesSQLString();
             Assert.StartsWith("SQLCMD -E -S SQL01 -e -b -i \"C:\\Tools\\EnDatabase.sql\" -o \"C:\\Tools\\Case]1.log\" -v IsGlobal=\"0\" DatabaseName=\"Case]1\"", tables);
             Assert.Contains("GlobalDB=\"GlobalDB\" CaseName=\"Case]1\"", tables);
+
+            var quoted = new TriggerSQLAction("Smith \"North\"/2024", "SQL01", "GlobalDB", @"C:\Tools");
+            Assert.Contains("[Smith \"\"North\"\"/2024];", quoted.CreateCaseDatabaseSQLString());
+            Assert.Contains("-o \"C:\\Tools\\Smith \"\"North\"\"_2024.log\" -v IsGlobal=\"0\" DatabaseName=\"Smith \"\"North\"\"/2024\"", quoted.CreateCaseTablesSQLString());
         }
     }
 }

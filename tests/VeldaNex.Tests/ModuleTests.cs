@@ -20,10 +20,14 @@ namespace VeldaNex.Tests {
             return new TriggerRequest { GUID = Guid.NewGuid(), EventID = "E1", EnScript = "Mod.EnScript", IP = IPAddress.Parse("10.1.2.3"), moduleName = module, userName = "bob" };
         }
 
-        // The command line that UserActivity.csv holds for the job.
+        // The command line that UserActivity.csv holds for the job, in its last, quoted field.
         private String CommandLine(Guid guid) {
             String line = File.ReadAllLines(fixture.PathTo("logs/UserActivity.csv")).SingleOrDefault(l => l.Contains(guid.ToString()));
-            return line == null ? null : line.Substring(line.IndexOf("./EnCase/EnCase.exe"));
+            if(line == null) {
+                return null;
+            }
+            int start = line.IndexOf(",\"./EnCase/EnCase.exe") + 2;
+            return line.Substring(start, line.Length - start - 1).Replace("\"\"", "\"");
         }
 
         [Theory]
@@ -52,13 +56,14 @@ namespace VeldaNex.Tests {
             list.IPList = true;
             list.IPString = "10.1.2.3,10.1.2.4";
             list.ModuleArgumentList.Add("zipencrypt", "true");
+            list.ModuleArgumentList.Add("keywords", "say \"hi\" C:\\Out\\");
             TriggerRequest notBoolean = Request("Strings");
             notBoolean.ModuleArgumentList.Add("zipencrypt", "maybe");
 
-            fixture.Client.ModuleDelegate(list, Modules.ENCASE);
-            fixture.Client.ModuleDelegate(notBoolean, Modules.ENCASE);
+            Assert.True(fixture.Client.ModuleDelegate(list, Modules.ENCASE));
+            Assert.False(fixture.Client.ModuleDelegate(notBoolean, Modules.ENCASE));
 
-            Assert.EndsWith("\"iplist|10.1.2.3,10.1.2.4\" \"eventid|E1\" \"guid|" + list.GUID + "\" \"zipencrypt|true\"", CommandLine(list.GUID));
+            Assert.EndsWith("\"iplist|10.1.2.3,10.1.2.4\" \"eventid|E1\" \"guid|" + list.GUID + "\" \"zipencrypt|true\" \"keywords|say \\\"hi\\\" C:\\Out\\\\\"", CommandLine(list.GUID));
             Assert.True(fixture.Client.KillProcess(list.GUID));
             Assert.Null(CommandLine(notBoolean.GUID));
             Assert.False(fixture.Client.KillProcess(notBoolean.GUID));
@@ -82,20 +87,23 @@ namespace VeldaNex.Tests {
             Guid guid = Guid.NewGuid();
             String evidence = fixture.PathTo("evidence/" + guid);
             Directory.CreateDirectory(evidence + "/10.1.2.3");
-            File.WriteAllLines(evidence + "/10.1.2.3/Trace_" + guid + ".log", new[] { "10/10/2020 10:00:00 - Connecting: 10.1.2.3", statusLine, "10/10/2020 10:00:02 - ***PROCESS FAILED***: 10.1.2.3" });
+            String trace = evidence + "/10.1.2.3/Trace_" + guid + ".log";
+            File.WriteAllLines(trace, new[] { "10/10/2020 10:00:00 - Connecting: 10.1.2.3", statusLine, "10/10/2020 10:00:02 - ***PROCESS FAILED***: 10.1.2.3" });
 
             Assert.Equal(status, fixture.Client.GetStatus(guid, "10.1.2.3", evidence));
+            File.AppendAllText(trace, "10/10/2020 10:00:03 - Done\n");
         }
 
         [Fact]
         public void GetStatusWithoutATraceAsksWhetherVolatilityRuns() {
             String evidence = fixture.PathTo("evidence/" + Guid.NewGuid());
             Directory.CreateDirectory(evidence);
+            Guid guid = Guid.NewGuid();
 
-            Assert.Equal("", fixture.Client.GetStatus(Guid.NewGuid(), "10.1.2.3", fixture.PathTo("missing")));
-            Assert.Equal("###STATUS::COMPLETED###", fixture.Client.GetStatus(Guid.NewGuid(), "10.1.2.3", evidence));
-            using(Process volatility = Process.Start(new ProcessStartInfo("./python.exe", "-c \"import time; time.sleep(10)\" \"" + evidence + "\"") { UseShellExecute = false })) {
-                Assert.Equal("", fixture.Client.GetStatus(Guid.NewGuid(), "10.1.2.3", evidence));
+            Assert.Equal("", fixture.Client.GetStatus(guid, "10.1.2.3", fixture.PathTo("missing")));
+            Assert.Equal("###STATUS::COMPLETED###", fixture.Client.GetStatus(guid, "10.1.2.3", evidence));
+            using(Process volatility = Process.Start(new ProcessStartInfo("./python.exe", "-c \"import time; time.sleep(10)\" " + guid) { UseShellExecute = false })) {
+                Assert.Equal("", fixture.Client.GetStatus(guid, "10.1.2.3", evidence));
                 volatility.Kill();
             }
         }

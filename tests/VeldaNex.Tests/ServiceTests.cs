@@ -47,7 +47,7 @@ namespace VeldaNex.Tests {
             String[] activityLines = File.ReadAllLines(activity);
             Assert.Equal("Date,User,Module Name,CMD Line", activityLines[0]);
             Assert.Single(activityLines.Skip(1));
-            Assert.EndsWith(",bob,Strings,cmd", activityLines[1]);
+            Assert.EndsWith(",bob,Strings,\"cmd\"", activityLines[1]);
         }
     }
 }
