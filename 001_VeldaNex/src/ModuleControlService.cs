@@ -184,8 +184,9 @@ namespace VeldaNex {
             try {
                 String fileName = profileName + ".zip";
                 var overlayDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
-                var destinationFile = overlayDirectory + "\\volatility\\plugins\\overlays\\" + volatilityType + "\\" + fileName;
-                if(!Path.GetFullPath(destinationFile).StartsWith(Path.GetFullPath(overlayDirectory + "\\volatility\\plugins\\overlays\\"))) {
+                var overlaysDirectory = overlayDirectory + "\\volatility\\plugins\\overlays\\";
+                var destinationFile = overlaysDirectory + volatilityType + "\\" + fileName;
+                if(!Path.GetFullPath(destinationFile).StartsWith(Path.GetFullPath(overlaysDirectory))) {
                     throw new ArgumentException("Not a file in the overlays directory: " + destinationFile);
                 }
                 File.Delete(destinationFile);

@@ -54,12 +54,14 @@ namespace ResponseToolkitLib
 
             Guid _newCaseGuid = Guid.NewGuid();
 
-            return @"SQLCMD -E -S " + _sSQLServerName + " -e -b -i \"" + _sPathToTools + "\\EnDatabase.sql\" -o \"" + _sPathToTools + @"\" + EscapeArgument(_sCaseName.Replace('\\', '_').Replace('/', '_')) + ".log" + "\" -v " +
-                @"IsGlobal=" + "\"0\" DatabaseName=" + "\"" + EscapeArgument(_sCaseName) + "\" " +
+            string caseName = EscapeArgument(_sCaseName);
+
+            return @"SQLCMD -E -S " + _sSQLServerName + " -e -b -i \"" + _sPathToTools + "\\EnDatabase.sql\" -o \"" + _sPathToTools + @"\" + caseName.Replace('\\', '_').Replace('/', '_') + ".log" + "\" -v " +
+                @"IsGlobal=" + "\"0\" DatabaseName=" + "\"" + caseName + "\" " +
                 @"internal=" + "\"Provider=SQLOLEDB.1;MultipleActiveResultSets=True;Persist Security Info=False;Data Source=" + _sSQLServerName + ";Integrated Security=SSPI" + "\" " +
-                @"conversationTimeout=" + "\"3600\" GlobalDB=" + "\"" + _sGlobalDbName + "\" CaseName=" + "\"" + EscapeArgument(_sCaseName) + "\" " +
+                @"conversationTimeout=" + "\"3600\" GlobalDB=" + "\"" + _sGlobalDbName + "\" CaseName=" + "\"" + caseName + "\" " +
                 @"CaseGuid=" + "\"" + _newCaseGuid + "\" " +
-                @"CertFileName=" + "\"" + EscapeArgument(_sCaseName) + "_" + _newGuid + "\" " +
+                @"CertFileName=" + "\"" + caseName + "_" + _newGuid + "\" " +
                 @"Major=" + "\"4\" Minor=" + "\"4" + "\" subminor=" + "\"" + "1" + "\" build=" + "\"" + "0" + "\" " +
                 @"ParentFolder=" + "\"" + "1" + "\" " +
                 @"Name=" + "\"ECC Case DB\" " +
