@@ -4,8 +4,8 @@
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=$root/run
-dotnet build "$root/001_VeldaNex/VeldaNex.csproj" -nologo -v q
+dotnet build "$root/VeldaNex/VeldaNex.csproj" -nologo -v q
 bash "$root/stubs/layout.sh" "$run"
 cd "$run"
 export MONO_IOMAP=all MONO_EVENTLOG_TYPE="local:$run/eventlog"
-exec mono-service --no-daemon -m:VeldaNex -l:"$run/VeldaNex.lock" "$root/001_VeldaNex/bin/Debug/net48/VeldaNex.exe"
+exec mono-service --no-daemon -m:VeldaNex -l:"$run/VeldaNex.lock" "$root/VeldaNex/bin/Debug/net48/VeldaNex.exe"
