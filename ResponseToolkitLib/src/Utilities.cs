@@ -30,64 +30,64 @@ namespace ResponseToolkitLib
             {
                 //New Element
 
-                string sBlindCarbon = args[i];
-                string sBlindValue = "";
-                string sBlindNextCarbon = "";
+                string sArgument = args[i];
+                string sValue = "";
+                string sNextArgument = "";
 
                 //Next Element
                 if (i < args.Length - 1)
                 {
-                    sBlindNextCarbon = args[i + 1];
+                    sNextArgument = args[i + 1];
                 }
 
                 //If it doesn't start with a switch, consume it as a value
-                if (!sBlindNextCarbon.StartsWith("/"))
+                if (!sNextArgument.StartsWith("/"))
                 {
-                    sBlindValue = sBlindNextCarbon;
+                    sValue = sNextArgument;
                     i++;
 
                 }
 
                 //First Element
 
-                if (sBlindCarbon == "/ip")
+                if (sArgument == "/ip")
                 {
-                    request.IP = IPAddress.Parse(sBlindValue);
+                    request.IP = IPAddress.Parse(sValue);
                 }
 
-                else if (sBlindCarbon == "/eventid")
+                else if (sArgument == "/eventid")
                 {
-                    if (sBlindValue == "")
+                    if (sValue == "")
                     {
                         request.EventID = "(None)";
                     }
                     else
                     {
-                        request.EventID = sBlindValue;
+                        request.EventID = sValue;
                     }
                 }
 
-                else if (sBlindCarbon == "/case")
+                else if (sArgument == "/case")
                 {
-                    request.CaseName = sBlindValue;
+                    request.CaseName = sValue;
                 }
 
-                else if (sBlindCarbon == "/source")
+                else if (sArgument == "/source")
                 {
-                    request.SourceName = sBlindValue;
+                    request.SourceName = sValue;
                 }
 
-                else if (sBlindCarbon == "/log")
+                else if (sArgument == "/log")
                 {
-                    request.Log = Boolean.Parse(sBlindValue);
+                    request.Log = Boolean.Parse(sValue);
                 }
-                else if (sBlindCarbon == "/enscript")
+                else if (sArgument == "/enscript")
                 {
-                    request.EnScript = sBlindValue;
+                    request.EnScript = sValue;
                 }
-                else if (sBlindCarbon == "/fileref")
+                else if (sArgument == "/fileref")
                 {
-                    request.FileRef = sBlindValue;
+                    request.FileRef = sValue;
                 }
                 else { DisplayUsage(executableName); return null; }
             }
@@ -123,11 +123,11 @@ namespace ResponseToolkitLib
 
             DateTimeOffset dtOffset = System.DateTimeOffset.UtcNow;
 
-            string yearMonthDayCarbon = @"yyyy-MM-dd";
+            string yearMonthDayFormat = @"yyyy-MM-dd";
 
-            string hourMinuteSecondCarbon = @"HH-mm-ss";
+            string hourMinuteSecondFormat = @"HH-mm-ss";
 
-            job.TimeStamp = String.Format("{0}T{1}GMT", dtOffset.ToString(yearMonthDayCarbon), dtOffset.ToString(hourMinuteSecondCarbon));
+            job.TimeStamp = String.Format("{0}T{1}GMT", dtOffset.ToString(yearMonthDayFormat), dtOffset.ToString(hourMinuteSecondFormat));
 
             try
             {
@@ -161,20 +161,20 @@ namespace ResponseToolkitLib
             return Byte.Parse(ip.Split(delimiters)[byteNum].ToString());
         }
 
-        private static byte[] IPAdressToByteArray(string ip)
+        private static byte[] IPAddressToByteArray(string ip)
         {
             return new byte[] { GetIPByte(ip, 3), GetIPByte(ip, 2), GetIPByte(ip, 1), GetIPByte(ip, 0) };
         }
 
-        private static List<IPAddress> GetAllIPsInRage(string IPRange)
+        private static List<IPAddress> GetAllIPsInRange(string IPRange)
         {
             string IpStart = IPRange.Substring(0, IPRange.IndexOf('-'));
             string IpEnd = IPRange.Substring(IPRange.IndexOf('-') + 1);
             //Convert both the IPs to integers
-            long iipStart = BitConverter.ToUInt32(IPAdressToByteArray(IpStart), 0);
-            long iipEnd = BitConverter.ToUInt32(IPAdressToByteArray(IpEnd), 0);
+            long iipStart = BitConverter.ToUInt32(IPAddressToByteArray(IpStart), 0);
+            long iipEnd = BitConverter.ToUInt32(IPAddressToByteArray(IpEnd), 0);
             List<IPAddress> returnResult = new List<IPAddress>();
-            //Loop thru the entire Ip rage
+            //Loop thru the entire Ip range
             for (long i = iipStart; i <= iipEnd; i++)
             {
                 //Convert the I back to IP
@@ -186,7 +186,7 @@ namespace ResponseToolkitLib
 
         private static List<IPAddress> GetIpAddresses(string IPAddresses)
         {
-            List<IPAddress> rObj = new List<IPAddress>();
+            List<IPAddress> returnResult = new List<IPAddress>();
 
             char[] delimiters = { ',' };
 
@@ -194,15 +194,15 @@ namespace ResponseToolkitLib
             {
                 if (ipaddr.Contains("-"))
                 {
-                    rObj.AddRange(GetAllIPsInRage(ipaddr));
+                    returnResult.AddRange(GetAllIPsInRange(ipaddr));
                 }
                 else
                 {
-                    byte[] value = IPAdressToByteArray(ipaddr);
-                    rObj.Add(new IPAddress(new Byte[] { value[3], value[2], value[1], value[0] }));
+                    byte[] value = IPAddressToByteArray(ipaddr);
+                    returnResult.Add(new IPAddress(new Byte[] { value[3], value[2], value[1], value[0] }));
                 }
             }
-            return rObj;
+            return returnResult;
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace ResponseToolkitLib
 
                 doc.Load(jobFile);
             }
-            //get ip addressesindex
+            //get ip addresses
             List<IPAddress> IpAddressList = new List<IPAddress>();
 
 
@@ -245,7 +245,7 @@ namespace ResponseToolkitLib
             }
             else if (job.TargetIP.Contains("-"))
             {
-                IpAddressList.AddRange(GetAllIPsInRage(job.TargetIP.ToString()));
+                IpAddressList.AddRange(GetAllIPsInRange(job.TargetIP.ToString()));
             }
             else if (job.TargetIP.Contains(":"))
             {
@@ -253,7 +253,7 @@ namespace ResponseToolkitLib
             }
             else
             {
-                byte[] value = IPAdressToByteArray(job.TargetIP.ToString());
+                byte[] value = IPAddressToByteArray(job.TargetIP.ToString());
                 IpAddressList.Add(new IPAddress(new Byte[] { value[3], value[2], value[1], value[0] }));
             }
 
@@ -421,7 +421,7 @@ namespace ResponseToolkitLib
     }
 
     /// <summary>
-    /// NEW Class to manage the data paths used in the toolkit and ECC
+    /// Class to manage the data paths used in the toolkit and ECC
     /// </summary>
     class TriggerPathUtil
     {
