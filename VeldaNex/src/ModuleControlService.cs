@@ -76,12 +76,12 @@ namespace VeldaNex {
             var DESEncrypt = DES.CreateEncryptor();
             //Create crypto stream set to write and do a
             //DES encryption transform on outgoing bytes.
-            var encrytpStream = new System.Security.Cryptography.CryptoStream(fsEncrypted, DESEncrypt, System.Security.Cryptography.CryptoStreamMode.Write);
+            var encryptStream = new System.Security.Cryptography.CryptoStream(fsEncrypted, DESEncrypt, System.Security.Cryptography.CryptoStreamMode.Write);
 
             var bytearrayinput = new Byte[(int)fsInput.Length];
             fsInput.Read(bytearrayinput, 0, bytearrayinput.Length);
-            encrytpStream.Write(bytearrayinput, 0, bytearrayinput.Length);
-            encrytpStream.Close();
+            encryptStream.Write(bytearrayinput, 0, bytearrayinput.Length);
+            encryptStream.Close();
             fsInput.Close();
         }
 
@@ -183,8 +183,8 @@ namespace VeldaNex {
         public String DeleteFile(String profileName, String volatilityType) {
             try {
                 String fileName = profileName + ".zip";
-                var overlayDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
-                var overlaysDirectory = overlayDirectory + "\\volatility\\plugins\\overlays\\";
+                var volatilityDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
+                var overlaysDirectory = volatilityDirectory + "\\volatility\\plugins\\overlays\\";
                 var destinationFile = overlaysDirectory + volatilityType + "\\" + fileName;
                 if(!Path.GetFullPath(destinationFile).StartsWith(Path.GetFullPath(overlaysDirectory))) {
                     throw new ArgumentException("Not a file in the overlays directory: " + destinationFile);
@@ -200,12 +200,12 @@ namespace VeldaNex {
         }
 
         public void DeleteProfiles() {
-            var overlayDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
-            var linuxDestinationFile = overlayDirectory + "\\volatility\\plugins\\overlays\\linux";
-            var macDestinationFile = overlayDirectory + "\\volatility\\plugins\\overlays\\mac";
+            var volatilityDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
+            var linuxOverlaysDirectory = volatilityDirectory + "\\volatility\\plugins\\overlays\\linux";
+            var macOverlaysDirectory = volatilityDirectory + "\\volatility\\plugins\\overlays\\mac";
 
-            DirectoryInfo di = new DirectoryInfo(linuxDestinationFile);
-            DirectoryInfo dir = new DirectoryInfo(macDestinationFile);
+            DirectoryInfo di = new DirectoryInfo(linuxOverlaysDirectory);
+            DirectoryInfo dir = new DirectoryInfo(macOverlaysDirectory);
 
             FileInfo[] files = di.GetFiles("*.zip").Where(p => p.Extension == ".zip").ToArray();
             FileInfo[] filesmac = dir.GetFiles("*.zip").Where(p => p.Extension == ".zip").ToArray();
@@ -449,8 +449,8 @@ namespace VeldaNex {
         public String GetProfile(String zipFile, VolatilityType volType) {
             String type = volType.ToString();
             String destinationZipFile = zipFile;
-            String overlayDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
-            String destinationFile = volType.Equals(VolatilityType.Linux) ? overlayDirectory + @"\volatility\plugins\overlays\linux\" + Path.GetFileName(destinationZipFile) : overlayDirectory + @"\volatility\plugins\overlays\mac\" + Path.GetFileName(destinationZipFile);
+            String volatilityDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
+            String destinationFile = volType.Equals(VolatilityType.Linux) ? volatilityDirectory + @"\volatility\plugins\overlays\linux\" + Path.GetFileName(destinationZipFile) : volatilityDirectory + @"\volatility\plugins\overlays\mac\" + Path.GetFileName(destinationZipFile);
             String originalFile = zipFile;
             String filename = Path.GetFileName(zipFile);
             CopyVolatilityFiles(originalFile, destinationFile);
@@ -465,7 +465,7 @@ namespace VeldaNex {
 
             FileInfo[] fileInfos = folder.GetFiles(filename, SearchOption.AllDirectories);
             String profileName = fileInfos.Length > 0 ? Path.GetFileNameWithoutExtension(fileInfos[0].Name) : "";
-            String CorrectProfileName = "";
+            String correctProfileName = "";
             try {
                 if(fileInfos.Length < 1) {
                     Error("Could not find: " + zipFile, EventIDs.ERROR);
@@ -473,8 +473,8 @@ namespace VeldaNex {
                 }
                 else if(fileInfos.Length > 1) {
                     Error(String.Format("More than one file named: {0} exists\nMake sure that there is only a single one", zipFile), EventIDs.ERROR);
-                    foreach(var fileInfo2 in fileInfos) {
-                        Error(String.Format("{0} found", fileInfo2.FullName), EventIDs.ERROR);
+                    foreach(var fileInfo in fileInfos) {
+                        Error(String.Format("{0} found", fileInfo.FullName), EventIDs.ERROR);
                     }
                     return null;
                 }
@@ -509,17 +509,17 @@ namespace VeldaNex {
                     do {
                         line = reader.ReadLine();
                         if(!String.IsNullOrEmpty(line)) {
-                            CorrectProfileName = line.Split(sep, StringSplitOptions.RemoveEmptyEntries)[0].TrimEnd(trimchar);
+                            correctProfileName = line.Split(sep, StringSplitOptions.RemoveEmptyEntries)[0].TrimEnd(trimchar);
                             break;
                         }
 
                     } while(line != null);
                 }
-                return CorrectProfileName;
+                return correctProfileName;
             }
             catch(Exception ex) {
                 Error(String.Format("Could not get the list of {0} profiles at: {1}\n{2}", type, storagePath, ex.Message), EventIDs.ERROR);
-                return CorrectProfileName;
+                return correctProfileName;
             }
         }
 
