@@ -50,9 +50,9 @@ namespace ResponseToolkitLib
         /// <returns>SQL Statements.</returns>
         public string CreateCaseTablesSQLString()
         {
-            Guid _newGuid = Guid.NewGuid();
+            Guid newGuid = Guid.NewGuid();
 
-            Guid _newCaseGuid = Guid.NewGuid();
+            Guid newCaseGuid = Guid.NewGuid();
 
             string caseName = EscapeArgument(_sCaseName);
 
@@ -60,8 +60,8 @@ namespace ResponseToolkitLib
                 @"IsGlobal=" + "\"0\" DatabaseName=" + "\"" + caseName + "\" " +
                 @"internal=" + "\"Provider=SQLOLEDB.1;MultipleActiveResultSets=True;Persist Security Info=False;Data Source=" + _sSQLServerName + ";Integrated Security=SSPI" + "\" " +
                 @"conversationTimeout=" + "\"3600\" GlobalDB=" + "\"" + _sGlobalDbName + "\" CaseName=" + "\"" + caseName + "\" " +
-                @"CaseGuid=" + "\"" + _newCaseGuid + "\" " +
-                @"CertFileName=" + "\"" + caseName + "_" + _newGuid + "\" " +
+                @"CaseGuid=" + "\"" + newCaseGuid + "\" " +
+                @"CertFileName=" + "\"" + caseName + "_" + newGuid + "\" " +
                 @"Major=" + "\"4\" Minor=" + "\"4" + "\" subminor=" + "\"" + "1" + "\" build=" + "\"" + "0" + "\" " +
                 @"ParentFolder=" + "\"" + "1" + "\" " +
                 @"Name=" + "\"ECC Case DB\" " +
