@@ -158,7 +158,7 @@ namespace ResponseToolkitLib
         private static byte GetIPByte(string ip, int byteNum)
         {
             char[] delimiters = { '.' };
-            return Byte.Parse(ip.Split(delimiters)[byteNum].ToString());
+            return Byte.Parse(ip.Split(delimiters)[byteNum]);
         }
 
         private static byte[] IPAddressToByteArray(string ip)
@@ -236,16 +236,16 @@ namespace ResponseToolkitLib
             List<IPAddress> IpAddressList = new List<IPAddress>();
 
 
-            if (job.TargetIP.ToString().Contains(","))
+            if (job.TargetIP.Contains(","))
             {
-                foreach (var ip in job.TargetIP.ToString().Split(','))
+                foreach (var ip in job.TargetIP.Split(','))
                 {
                     IpAddressList.AddRange(GetIpAddresses(ip));
                 }
             }
             else if (job.TargetIP.Contains("-"))
             {
-                IpAddressList.AddRange(GetAllIPsInRange(job.TargetIP.ToString()));
+                IpAddressList.AddRange(GetAllIPsInRange(job.TargetIP));
             }
             else if (job.TargetIP.Contains(":"))
             {
@@ -253,7 +253,7 @@ namespace ResponseToolkitLib
             }
             else
             {
-                byte[] value = IPAddressToByteArray(job.TargetIP.ToString());
+                byte[] value = IPAddressToByteArray(job.TargetIP);
                 IpAddressList.Add(new IPAddress(new Byte[] { value[3], value[2], value[1], value[0] }));
             }
 

@@ -104,7 +104,7 @@ namespace VeldaNex {
             try {
                 var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE Name = 'python.exe'");
                 foreach(var item in searcher.Get()) {
-                    if(item["CommandLine"].ToString().Contains(jobGuid.ToString())) {
+                    if(item["CommandLine"].ToString().Contains(jobGuid)) {
                         return false;
                     }
                 }
@@ -141,18 +141,16 @@ namespace VeldaNex {
                                 int startIndex = line.IndexOf("-") + 2;
                                 int stopIndex = line.LastIndexOf(":");
                                 int length = stopIndex - startIndex;
-                                var x = line.Substring(startIndex, length);
-                                return x;
+                                return line.Substring(startIndex, length);
                             }
-                            else if((line.Contains(","))) {
+                            else if(line.Contains(",")) {
                                 int startIndex = line.LastIndexOf(":") + 1;
                                 int length = line.Length - startIndex;
 
                                 List<String> ips = GetAllIPAddresses(line);
                                 startIndex = line.IndexOf("-") + 2;
                                 length = line.LastIndexOf(":") - startIndex;
-                                var x = line.Substring(startIndex, length);
-                                return x;
+                                return line.Substring(startIndex, length);
                             }
                         }
                     }
@@ -356,7 +354,7 @@ namespace VeldaNex {
 
             try {
                 char[] delimeters = { '\\' };
-                String enScriptPath = ConfigurationManager.AppSettings["EnPackInstallPath"].TrimEnd(delimeters) + "\\" + request.EnScript.ToString().TrimStart(delimeters);
+                String enScriptPath = ConfigurationManager.AppSettings["EnPackInstallPath"].TrimEnd(delimeters) + "\\" + request.EnScript.TrimStart(delimeters);
                 Log("Path to EnScript: " + enScriptPath, EventIDs.RUNENCASE);
                 String enScriptArguments = "";
                 StartInfo.FileName = ConfigurationManager.AppSettings["EnCaseInstallPath"];
@@ -413,14 +411,14 @@ namespace VeldaNex {
                 StartInfo.RedirectStandardOutput = true;
                 StartInfo.RedirectStandardError = true;
                 StartInfo.UseShellExecute = false;
-                String msg = String.Format("{0}RunVolatility Called{0}----------------------------{0}{1}{0}", Environment.NewLine, StartInfo.Arguments.ToString());
+                String msg = String.Format("{0}RunVolatility Called{0}----------------------------{0}{1}{0}", Environment.NewLine, StartInfo.Arguments);
                 Log(msg, EventIDs.RUNVOLATILITY);
                 if(volPlugin.External) {
-                    String evidenceFolder = volPlugin.EvidenceRootPath.ToString().Substring(0, volPlugin.EvidenceRootPath.ToString().LastIndexOf("\\"));
+                    String evidenceFolder = volPlugin.EvidenceRootPath.Substring(0, volPlugin.EvidenceRootPath.LastIndexOf("\\"));
                     File.AppendAllText(String.Format("{0}\\ExternalMemoryDump\\ToolLogs\\LogTrace.txt", evidenceFolder), msg);
                 }
                 else {
-                    String evidenceFolder = volPlugin.EvidenceRootPath.ToString().Substring(0, volPlugin.EvidenceRootPath.ToString().LastIndexOf("\\"));
+                    String evidenceFolder = volPlugin.EvidenceRootPath.Substring(0, volPlugin.EvidenceRootPath.LastIndexOf("\\"));
                     File.AppendAllText(String.Format("{0}\\ToolLogs\\LogTrace.txt", evidenceFolder), msg);
                 }
                 p.StartInfo = StartInfo;
@@ -448,14 +446,12 @@ namespace VeldaNex {
 
         public String GetProfile(String zipFile, VolatilityType volType) {
             String type = volType.ToString();
-            String destinationZipFile = zipFile;
             String volatilityDirectory = Path.GetDirectoryName(ConfigurationManager.AppSettings["VolatilityPath"]);
-            String destinationFile = volType.Equals(VolatilityType.Linux) ? volatilityDirectory + @"\volatility\plugins\overlays\linux\" + Path.GetFileName(destinationZipFile) : volatilityDirectory + @"\volatility\plugins\overlays\mac\" + Path.GetFileName(destinationZipFile);
-            String originalFile = zipFile;
+            String destinationFile = volType.Equals(VolatilityType.Linux) ? volatilityDirectory + @"\volatility\plugins\overlays\linux\" + Path.GetFileName(zipFile) : volatilityDirectory + @"\volatility\plugins\overlays\mac\" + Path.GetFileName(zipFile);
             String filename = Path.GetFileName(zipFile);
-            CopyVolatilityFiles(originalFile, destinationFile);
+            CopyVolatilityFiles(zipFile, destinationFile);
 
-            Log(String.Format("Destination: {0}, Source: {1}.", destinationFile, originalFile), EventIDs.RUNVOLATILITY);
+            Log(String.Format("Destination: {0}, Source: {1}.", destinationFile, zipFile), EventIDs.RUNVOLATILITY);
             String storagePath = ConfigurationManager.AppSettings[type + "VolatilityProfileStorage"];
             if(!Directory.Exists(storagePath)) {
                 Error(storagePath + " Does not exist", EventIDs.ERROR);
@@ -621,9 +617,7 @@ namespace VeldaNex {
                         profiles.Add(file);
                     }
                 }
-                files = profiles.ToArray();
-
-                return files;
+                return profiles.ToArray();
             }
             catch(Exception ex) {
                 Error(ex.Message, EventIDs.ERROR);
@@ -657,9 +651,7 @@ namespace VeldaNex {
                 var profiles = new List<String>();
                 profiles.Add("");
                 profiles.AddRange(files);
-                files = profiles.ToArray();
-
-                return files;
+                return profiles.ToArray();
             }
             catch(Exception ex) {
                 Error(ex.Message, EventIDs.ERROR);
