@@ -41,9 +41,11 @@ namespace ResponseToolkitLib
         /// <returns>SQL Statements.</returns>
         public string CreateCaseDatabaseSQLString()
         {
+            string databaseName = EscapeArgument(EscapeIdentifier(_sCaseName));
+
             return @"SQLCMD -E -S " + _sSQLServerName + " -Q \"" +
-                "CREATE DATABASE [" + EscapeArgument(EscapeIdentifier(_sCaseName)) + "];" +
-                "ALTER AUTHORIZATION ON DATABASE::[" + EscapeArgument(EscapeIdentifier(_sCaseName)) + "] to [sa];\"";
+                "CREATE DATABASE [" + databaseName + "];" +
+                "ALTER AUTHORIZATION ON DATABASE::[" + databaseName + "] to [sa];\"";
         }
 
         /// <summary> Create Case Tables SQL String.</summary>
